@@ -1,0 +1,77 @@
+using System;
+
+namespace SolleTix.Engine
+{
+    [Serializable]
+    public class SignalProperties
+    {
+        public enum MarkerType
+        {
+            NONE,
+            PROFILE_EVENT,
+            MODULATION_EVENT,
+            CUSTIOMIQ_EVNET
+        }
+
+        public SignalProperties()
+        {
+            FrequencyHz = 1e9;
+            AmplitudeDBm = -10;
+            SamplingRateHz = 100e6;
+            MarkerPolarityPos = true;
+            Description = "";
+            MarkerTypeEvent1 = MarkerType.PROFILE_EVENT;
+        }
+
+        public double FrequencyHz { get; set; }
+
+        public double AmplitudeDBm { get; set; }
+
+        public double SamplingRateHz { get; set; }
+
+        public double BasebandFilerHz
+        {
+            get { return 0.4 * SamplingRateHz; }
+        }
+
+        public bool MarkerPolarityPos { get; set; }
+
+        public bool PulseModulatorOn { get; set; }
+
+        public bool ALCActive { get; set; }
+
+        public double ALCLeveldBm { get; set; }
+
+        public double Attenuation { get; set; }
+
+        public bool AttenuatorHold { get; set; }
+
+        public string Description { get; set; }
+
+        public double ModAttenuation { get; set; }
+
+        public MarkerType MarkerTypeEvent1 { get; set; }
+
+        public MarkerType MarkerTypeEvent2 { get; set; }
+
+        public MarkerType MarkerTypeEvent3 { get; set; }
+
+        public void Copy(SignalProperties other)
+        {
+            FrequencyHz = other.FrequencyHz;
+            AmplitudeDBm = other.AmplitudeDBm;
+            SamplingRateHz = other.SamplingRateHz;
+            MarkerPolarityPos = other.MarkerPolarityPos;
+            PulseModulatorOn = other.PulseModulatorOn;
+            ALCActive = other.ALCActive;
+            ALCLeveldBm = other.ALCLeveldBm;
+            Attenuation = other.Attenuation;
+            AttenuatorHold = other.AttenuatorHold;
+            Description = other.Description;
+            ModAttenuation = other.ModAttenuation;
+            MarkerTypeEvent1 = other.MarkerTypeEvent1;
+            MarkerTypeEvent2 = other.MarkerTypeEvent2;
+            MarkerTypeEvent3 = other.MarkerTypeEvent3;
+        }
+    }//End of class SignalProperties
+}//End of namespace SolleTix.Engine
