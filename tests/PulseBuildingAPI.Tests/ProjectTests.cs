@@ -60,15 +60,23 @@ namespace PulseBuildingAPI.Tests
         }
 
         [Fact]
-        public void ProjectConfigurationIsKept()
+        public void InstrumentsConnectAtGpibAndTcpipAddresses()
         {
             PBProject project = new PBProject();
-            project.RFFlatnessCorrectionEnabled = true;
-            project.SaveCalibrationDataEnabled = true;
-            project.EventDelaySec = 2e-9;
-            Assert.True(project.RFFlatnessCorrectionEnabled && project.SaveCalibrationDataEnabled);
-            Assert.False(project.ImageRejectionCorrectionEnabled);
-            Assert.Equal(2e-9, project.EventDelaySec);
+            IOConnection_SG generator = project.SignalGenerator;
+            IOConnection_SA analyzer = project.SpectrumAnalyzer;
+            Assert.False(generator.Ping() || analyzer.Ping());
+            generator.SetConnectionGPIB(0, 10, 0);
+            analyzer.SetConnectionGPIB(0, 11, 0);
+            Assert.True(generator.Ping() && analyzer.Ping());
+            generator.SetConnectionGPIB(1, 10, 3);
+            analyzer.SetConnectionTCPIP("127.0.0.1");
+            Assert.True(generator.Ping() && analyzer.Ping());
+            generator.SetConnectionTCPIP("localhost");
+            generator.ClearCalibrationData();
+            Assert.Equal("OFF", Agilent.SSPGU.Hardware.SignalGenerator.Connect("TCPIP0::localhost::INSTR", null, false).Query(":CORR?"));
+            Assert.Throws<InvalidSGException>(delegate { generator.SetConnectionTCPIP(""); });
+            Assert.Throws<InvalidSAException>(delegate { analyzer.SetConnectionTCPIP(""); });
         }
     }
 }

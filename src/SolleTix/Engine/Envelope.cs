@@ -76,7 +76,7 @@ namespace SolleTix.Engine
         // The rising edge at x, from 0 (its foot) to 1 (its top); the falling edge is its mirror.
         protected abstract double Edge(double x);
 
-        // The value jittered anew: within +-devSec (Uniform) or with standard deviation devSec (Gaussian); never below 0.
+        // Jittered anew: within +-devSec (Uniform) or with standard deviation devSec (Gaussian); never below 0.
         internal static double Jitter(double valueSec, SolleTix.Engine.JitterType type, double devSec, Random random)
         {
             if (type == SolleTix.Engine.JitterType.Uniform)

@@ -13,8 +13,7 @@ namespace SolleTix.Engine
             return PulseBuildingProject.DeepCopy(this);
         }
 
-        // Multiplies a pulse's samples by the modulation over the whole pulse; adds the first sample of
-        // each step, counted from firstIndex, to stepStarts.
+        // Multiplies the pulse's samples by the modulation; adds each step's first sample + firstIndex to stepStarts.
         internal abstract void Modulate(Complex[] samples, double samplingRateHz, List<int> stepStarts, int firstIndex);
 
         // The step each sample falls in, the steps of periodSec repeating to the end.

@@ -120,24 +120,15 @@ namespace SolleTix.Engine
     [Serializable]
     public class PatternItemGenerator
     {
-        private PatternItemReferenceType _refType;
-        private string _refName;
-
         public PatternItemGenerator()
         {
             PRISecond = 10e-6;
             NRepeat = 1;
         }
 
-        public PatternItemReferenceType RefType
-        {
-            get { return _refType; }
-        }
+        public PatternItemReferenceType RefType { get; private set; }
 
-        public string RefName
-        {
-            get { return _refName; }
-        }
+        public string RefName { get; private set; }
 
         public double DurationSec { get; set; }
 
@@ -157,21 +148,13 @@ namespace SolleTix.Engine
 
         public void SetReference(PatternItemReferenceType type, string name)
         {
-            _refType = type;
-            _refName = name;
+            RefType = type;
+            RefName = name;
         }
 
         public void Copy(PatternItemGenerator other)
         {
-            SetReference(other.RefType, other.RefName);
-            DurationSec = other.DurationSec;
-            PRISecond = other.PRISecond;
-            JitterType = other.JitterType;
-            JitterDevSecond = other.JitterDevSecond;
-            FrequencyOffsetHz = other.FrequencyOffsetHz;
-            ScaleDBPower = other.ScaleDBPower;
-            PhaseOffsetRad = other.PhaseOffsetRad;
-            NRepeat = other.NRepeat;
+            PulseBuildingProject.CopySerializedFields(this, other);
         }
 
         // Adds what the item plays: NRepeat times its pulse or pattern, each at least PRI long, or silence;
@@ -180,13 +163,13 @@ namespace SolleTix.Engine
             double samplingRateHz, Random random)
         {
             int start = samples.Count;
-            for (int r = 0; _refType != PatternItemReferenceType.OffTime && r < NRepeat; r++)
+            for (int r = 0; RefType != PatternItemReferenceType.OffTime && r < NRepeat; r++)
             {
                 int repetitionStart = samples.Count;
-                if (_refType == PatternItemReferenceType.Pulse)
-                    project.RefPulseLibrary[_refName].RefPulseGenerator.AddSamples(samples, events, samplingRateHz, random);
+                if (RefType == PatternItemReferenceType.Pulse)
+                    project.RefPulseLibrary[RefName].RefPulseGenerator.AddSamples(samples, events, samplingRateHz, random);
                 else
-                    project.RefPatternLibrary[_refName].AddSamples(project, samples, events, samplingRateHz, random);
+                    project.RefPatternLibrary[RefName].AddSamples(project, samples, events, samplingRateHz, random);
                 double priSec = EnvelopeGenerator_Std.Jitter(PRISecond, JitterType, JitterDevSecond, random);
                 PadTo(samples, repetitionStart + (int)Math.Round(priSec * samplingRateHz));
             }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Numerics;
+using System.Reflection;
 using System.Runtime.Serialization;
 using Agilent.SSPGU.Hardware;
 using SolleTix.Engine.Exceptions;
@@ -14,7 +15,6 @@ namespace SolleTix.Engine
         public const string CannotFindPattern = "Cannot find pattern";
         public const string CannotFindPulse = "Cannot find pulse";
         public const string Space = " ";
-        public const string NameTaken = "The name is already used";
         public const string NoSignalGenerator = "No signal generator is connected";
     }//End of class StringResource
 
@@ -55,8 +55,6 @@ namespace SolleTix.Engine
         private PatternLibrary _patternLibrary = new PatternLibrary();
         [NonSerialized]
         private string _projectFileName = "";
-        [NonSerialized]
-        private SignalGenerator _sg;
 
         #region Properties
         public PulseGeneratorLibrary RefPulseLibrary
@@ -82,11 +80,8 @@ namespace SolleTix.Engine
             get { return _projectFileName; }
         }
 
-        public SignalGenerator SG
-        {
-            get { return _sg; }
-            set { _sg = value; }
-        }
+        [field: NonSerialized]
+        public SignalGenerator SG { get; set; }
 
         [field: NonSerialized]
         public SpectrumAnalyzer SA { get; set; }
@@ -95,7 +90,7 @@ namespace SolleTix.Engine
         #region Project Files
         public void New(string fileName)
         {
-            TakeContent(new PulseBuildingProject());
+            CopySerializedFields(this, new PulseBuildingProject());
             _projectFileName = fileName;
         }
 
@@ -114,20 +109,19 @@ namespace SolleTix.Engine
         public void Load(string fileName)
         {
             using (FileStream stream = File.OpenRead(fileName))
-                TakeContent((PulseBuildingProject)new DataContractSerializer(
+                CopySerializedFields(this, new DataContractSerializer(
                     typeof(PulseBuildingProject), _knownTypes).ReadObject(stream));
             _projectFileName = fileName;
         }
 
-        // Takes other's libraries and settings; the instrument connections stay.
-        private void TakeContent(PulseBuildingProject other)
+        // Copies the serialized fields (for a project: its libraries and settings) of from to to.
+        internal static void CopySerializedFields(object to, object from)
         {
-            _pulseLibrary = other._pulseLibrary;
-            _patternLibrary = other._patternLibrary;
-            EnableIQImbalanceCorrection = other.EnableIQImbalanceCorrection;
-            EnableRFFlatCorrection = other.EnableRFFlatCorrection;
-            PersistCal = other.PersistCal;
-            EventDelaySec = other.EventDelaySec;
+            foreach (FieldInfo field in to.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+            {
+                if (!field.IsNotSerialized)
+                    field.SetValue(to, field.GetValue(from));
+            }
         }
 
         // A deep copy of source through the project file's serializer.
@@ -197,7 +191,7 @@ namespace SolleTix.Engine
         public VerifyResultCollection DownloadPattern(string name, bool triggered)
         {
             VerifyResultCollection result = GetVerifySignalResult(name);
-            if (result.IsSucceed && _sg == null)
+            if (result.IsSucceed && SG == null)
                 result.Descriptions.Add(StringResource.NoSignalGenerator);
             if (!result.IsSucceed)
                 return result;
@@ -206,7 +200,8 @@ namespace SolleTix.Engine
             SignalProperties props = pattern.SigProps;
             double samplingRateHz = props.SamplingRateHz;
             List<Complex> samples = new List<Complex>();
-            List<int>[] events = { new List<int>(), new List<int>(), new List<int>() };
+            // The events of each SignalProperties.MarkerType; NONE has none.
+            List<int>[] events = { new List<int>(), new List<int>(), new List<int>(), new List<int>() };
             pattern.AddSamples(this, samples, events, samplingRateHz, Random.Shared);
 
             // Marker bit k-1 is EventK: its events, moved later by EventDelaySec.
@@ -216,9 +211,7 @@ namespace SolleTix.Engine
             int delay = (int)Math.Round(EventDelaySec * samplingRateHz);
             for (int e = 0; e < eventTypes.Length; e++)
             {
-                if (eventTypes[e] == SignalProperties.MarkerType.NONE)
-                    continue;
-                foreach (int index in events[(int)eventTypes[e] - 1])
+                foreach (int index in events[(int)eventTypes[e]])
                 {
                     if (index + delay < markers.Length)
                         markers[index + delay] |= (byte)(1 << e);
@@ -233,7 +226,7 @@ namespace SolleTix.Engine
                 if (!props.MarkerPolarityPos)
                     markers[k] ^= 7;
             }
-            _sg.DownloadWaveform(name, i, q, markers, samplingRateHz);
+            SG.DownloadWaveform(name, i, q, markers, samplingRateHz);
 
             WriteSG(":FREQ", props.FrequencyHz);
             WriteSG(":POW", props.AmplitudeDBm);
@@ -261,9 +254,9 @@ namespace SolleTix.Engine
 
         public void Play(string name, bool triggered)
         {
-            if (_sg == null)
+            if (SG == null)
                 throw new InvalidSGException(StringResource.NoSignalGenerator);
-            _sg.Play(name);
+            SG.Play(name);
             WriteSG(":RAD:ARB:TRIG:TYPE", triggered ? "SING" : "CONT");
             WriteSG(":OUTP", true);
             WriteSG(":OUTP:MOD", true);
@@ -271,16 +264,16 @@ namespace SolleTix.Engine
 
         public void StopPlay()
         {
-            if (_sg == null)
+            if (SG == null)
                 throw new InvalidSGException(StringResource.NoSignalGenerator);
-            _sg.Stop();
+            SG.Stop();
         }
 
         private void WriteSG(string header, object value)
         {
             if (value is bool)
                 value = (bool)value ? "ON" : "OFF";
-            _sg.Write(header + StringResource.Space + Convert.ToString(value, CultureInfo.InvariantCulture));
+            SG.Write(header + StringResource.Space + Convert.ToString(value, CultureInfo.InvariantCulture));
         }
         #endregion
     }//End of class PulseBuildingProject

@@ -36,7 +36,7 @@ namespace SolleTix.Engine
         protected T Add(T element)
         {
             if (this[NameOf(element)] != null)
-                throw new InvalidParameterException(StringResource.NameTaken + StringResource.Space + ":\"" + NameOf(element) + "\"");
+                throw new InvalidParameterException("The name \"" + NameOf(element) + "\" is already used");
             _elements.Add(element);
             return element;
         }
@@ -63,15 +63,15 @@ namespace SolleTix.Engine
 
         public IQModulator Modulation { get; set; }
 
-        // Adds the pulse's samples and marks its events: its start, its modulation steps and, for custom I/Q, the pulse.
+        // Adds the pulse's samples; marks its start, its modulation steps and, for custom I/Q, the pulse.
         internal void AddSamples(List<Complex> samples, List<int>[] events, double samplingRateHz, Random random)
         {
             Complex[] pulse = ShapeGenerator.MakeSamples(samplingRateHz, random);
-            events[0].Add(samples.Count);
+            events[1].Add(samples.Count);
             if (ShapeGenerator is EnvelopeGenerator_CustomIQ)
-                events[2].Add(samples.Count);
+                events[3].Add(samples.Count);
             if (Modulation != null)
-                Modulation.Modulate(pulse, samplingRateHz, events[1], samples.Count);
+                Modulation.Modulate(pulse, samplingRateHz, events[2], samples.Count);
             samples.AddRange(pulse);
         }
     }//End of class PulseGenerator

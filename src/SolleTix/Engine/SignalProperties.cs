@@ -58,20 +58,7 @@ namespace SolleTix.Engine
 
         public void Copy(SignalProperties other)
         {
-            FrequencyHz = other.FrequencyHz;
-            AmplitudeDBm = other.AmplitudeDBm;
-            SamplingRateHz = other.SamplingRateHz;
-            MarkerPolarityPos = other.MarkerPolarityPos;
-            PulseModulatorOn = other.PulseModulatorOn;
-            ALCActive = other.ALCActive;
-            ALCLeveldBm = other.ALCLeveldBm;
-            Attenuation = other.Attenuation;
-            AttenuatorHold = other.AttenuatorHold;
-            Description = other.Description;
-            ModAttenuation = other.ModAttenuation;
-            MarkerTypeEvent1 = other.MarkerTypeEvent1;
-            MarkerTypeEvent2 = other.MarkerTypeEvent2;
-            MarkerTypeEvent3 = other.MarkerTypeEvent3;
+            PulseBuildingProject.CopySerializedFields(this, other);
         }
     }//End of class SignalProperties
 }//End of namespace SolleTix.Engine

@@ -41,7 +41,7 @@ namespace MireRia
             _modFMStep = copy._modFMStep.Clone() as IQModulator_FM_Step;
             _modCustomBPSK = copy._modCustomBPSK.Clone() as IQModulator_BPSK_Custom;
 
-            //the current shape and modulation live in the library: the type setters below keep a same type as it is
+            //the library holds the current shape and modulation; the setters below skip a same type
             _pulse.RefPulseGenerator.ShapeGenerator = copy._pulse.RefPulseGenerator.ShapeGenerator.Clone();
             IQModulator modulation = copy._pulse.RefPulseGenerator.Modulation;
             _pulse.RefPulseGenerator.Modulation = modulation == null ? null : modulation.Clone();
