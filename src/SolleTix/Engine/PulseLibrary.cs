@@ -63,7 +63,7 @@ namespace SolleTix.Engine
 
         public IQModulator Modulation { get; set; }
 
-        // Adds the pulse's samples; marks its start, its modulation steps and, for custom I/Q, the pulse.
+        // Adds the pulse's samples; marks, by marker type, its start, its modulation steps and a custom I/Q pulse.
         internal void AddSamples(List<Complex> samples, List<int>[] events, double samplingRateHz, Random random)
         {
             Complex[] pulse = ShapeGenerator.MakeSamples(samplingRateHz, random);
