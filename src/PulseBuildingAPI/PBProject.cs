@@ -474,9 +474,9 @@ namespace MireRia
 
         public Pattern GetPattern(string PatternName)
         {
-            PatternGenerator pattern = (_patternLibrary[PatternName]);
+            PatternGenerator pattern = _patternLibrary[PatternName];
             if (pattern != null)
-                return new Pattern(_patternLibrary[PatternName]);
+                return new Pattern(pattern);
             throw new InvalidParameterException(
                 StringResource.CannotFindPattern + StringResource.Space + ":\"" + PatternName + "\"");
         }

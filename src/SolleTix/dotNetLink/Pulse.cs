@@ -21,15 +21,15 @@ namespace MireRia
         private EnvelopeGenerator_Trapezoidal _envelopeTrapezoidal = new EnvelopeGenerator_Trapezoidal();
         private EnvelopeGenerator_RaisedCosine _envelopeRaisedCosine = new EnvelopeGenerator_RaisedCosine();
         private EnvelopeGenerator_CustomProfile _envelopeCustomProfile = new EnvelopeGenerator_CustomProfile();
-        internal Pulse(PulseGeneratorLibraryElement copy)
+        internal Pulse(PulseGeneratorLibraryElement pulse)
         {
-            _pulse = copy;
+            _pulse = pulse;
         }
 
         public void Copy(Pulse copy)
         {
             //copy modulation parameters as the pulse library actually always holds these modulation related values
-            _envelopeCustomIQ  = copy._envelopeCustomIQ.Clone() as EnvelopeGenerator_CustomIQ;
+            _envelopeCustomIQ = copy._envelopeCustomIQ.Clone() as EnvelopeGenerator_CustomIQ;
             _envelopeTrapezoidal = copy._envelopeTrapezoidal.Clone() as EnvelopeGenerator_Trapezoidal;
             _envelopeRaisedCosine = copy._envelopeRaisedCosine.Clone() as EnvelopeGenerator_RaisedCosine;
             _envelopeCustomProfile = copy._envelopeCustomProfile.Clone() as EnvelopeGenerator_CustomProfile;
@@ -138,7 +138,7 @@ namespace MireRia
                         break;
                     case ModulationType.BPSK:
                         _pulse.RefPulseGenerator.Modulation = _modBPSK;
-                        break; ;
+                        break;
                     case ModulationType.Chirp:
                         _pulse.RefPulseGenerator.Modulation = _modFMChirp;
                         break;
@@ -180,7 +180,7 @@ namespace MireRia
             if (et == null)
                 throw new NotCurrentPulseType("Trapezoidal");
 
-            ((Envelope_Std)et.Template).SetProfileParams(RiseTime_Sec, FallTime_Sec, Width_Sec);
+            et.Template.SetProfileParams(RiseTime_Sec, FallTime_Sec, Width_Sec);
             et.WidthJitterType = (SolleTix.Engine.EnvelopeGenerator_Std.JitterType)WidthJitterType;
             et.WidthJitterDevSec = JitterDev_Sec;
         }
@@ -194,7 +194,7 @@ namespace MireRia
             RiseTime_Sec = et.Template.RiseTimeSec;
             FallTime_Sec = et.Template.FallTimeSec;
             Width_Sec = et.Template.WidthTimeAt100_Sec;
-            WidthJitterType = (JitterType)(et.WidthJitterType);
+            WidthJitterType = (JitterType)et.WidthJitterType;
             JitterDev_Sec = et.WidthJitterDevSec;
         }
 
@@ -204,7 +204,7 @@ namespace MireRia
             if (et == null)
                 throw new NotCurrentPulseType("Raised Cosine");
 
-            ((Envelope_Std)et.Template).SetProfileParams(RiseTime_Sec, FallTime_Sec, Width_Sec);
+            et.Template.SetProfileParams(RiseTime_Sec, FallTime_Sec, Width_Sec);
             et.WidthJitterType = (SolleTix.Engine.EnvelopeGenerator_Std.JitterType)WidthJitterType;
             et.WidthJitterDevSec = JitterDev_Sec;
         }
