@@ -231,7 +231,7 @@ namespace SolleTix.Engine
             WriteSG(":FREQ", props.FrequencyHz);
             WriteSG(":POW", props.AmplitudeDBm);
             WriteSG(":RAD:ARB:SCL:RATE", samplingRateHz);
-            WriteSG(":RAD:ARB:IQ:MOD:FILT", props.BasebandFilerHz);
+            WriteSG(":RAD:ARB:IQ:MOD:FILT", props.BasebandFilterHz);
             WriteSG(":RAD:ARB:IQ:MOD:ATT", props.ModAttenuation);
             WriteSG(":PULM:STAT", props.PulseModulatorOn);
             WriteSG(":POW:ALC", props.ALCActive);

@@ -29,7 +29,7 @@ namespace SolleTix.Engine
 
         public double SamplingRateHz { get; set; }
 
-        public double BasebandFilerHz
+        public double BasebandFilterHz
         {
             get { return 0.4 * SamplingRateHz; }
         }

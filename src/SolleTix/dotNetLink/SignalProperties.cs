@@ -38,7 +38,7 @@ namespace MireRia
 
         public double BasebandFilterHz
         {
-            get { return _properties.BasebandFilerHz; }
+            get { return _properties.BasebandFilterHz; }
         }
 
         public bool MarkerPolarityPositive
@@ -91,19 +91,19 @@ namespace MireRia
 
         public EventType Event1
         {
-            get { return EnumToEngine(_properties.MarkerTypeEvent1); }
+            get { return EnumFromEngine(_properties.MarkerTypeEvent1); }
             set { _properties.MarkerTypeEvent1 = EnumToEngine(value); } //input valid enum check is in EnumToEngine method.
         }
 
         public EventType Event2
         {
-            get { return EnumToEngine(_properties.MarkerTypeEvent2); }
+            get { return EnumFromEngine(_properties.MarkerTypeEvent2); }
             set { _properties.MarkerTypeEvent2 = EnumToEngine(value); }//input valid enum check is in EnumToEngine method.
         }
 
         public EventType Event3
         {
-            get { return EnumToEngine(_properties.MarkerTypeEvent3); }
+            get { return EnumFromEngine(_properties.MarkerTypeEvent3); }
             set { _properties.MarkerTypeEvent3 = EnumToEngine(value); }//input valid enum check is in EnumToEngine method.
         }
 
@@ -124,7 +124,7 @@ namespace MireRia
             }
         }
 
-        private EventType EnumToEngine(SolleTix.Engine.SignalProperties.MarkerType markerType)
+        private EventType EnumFromEngine(SolleTix.Engine.SignalProperties.MarkerType markerType)
         {
             switch (markerType)
             {
