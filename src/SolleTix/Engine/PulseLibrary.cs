@@ -63,15 +63,15 @@ namespace SolleTix.Engine
 
         public IQModulator Modulation { get; set; }
 
-        // Adds the pulse's samples; marks, by marker type, its start, its modulation steps and a custom I/Q pulse.
+        // Adds the pulse's samples; marks its start, its modulation steps and a custom I/Q pulse.
         internal void AddSamples(List<Complex> samples, List<int>[] events, double samplingRateHz, Random random)
         {
             Complex[] pulse = ShapeGenerator.MakeSamples(samplingRateHz, random);
-            events[1].Add(samples.Count);
+            events[(int)SignalProperties.MarkerType.PROFILE_EVENT].Add(samples.Count);
             if (ShapeGenerator is EnvelopeGenerator_CustomIQ)
-                events[3].Add(samples.Count);
+                events[(int)SignalProperties.MarkerType.CUSTIOMIQ_EVNET].Add(samples.Count);
             if (Modulation != null)
-                Modulation.Modulate(pulse, samplingRateHz, events[2], samples.Count);
+                Modulation.Modulate(pulse, samplingRateHz, events[(int)SignalProperties.MarkerType.MODULATION_EVENT], samples.Count);
             samples.AddRange(pulse);
         }
     }//End of class PulseGenerator
